@@ -1,0 +1,16 @@
+/*
+ * Declares IgnoresAccessChecksToAttribute, which lets this assembly use another assembly's
+ * non-public members when applied at assembly level.
+ */
+using System;
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    internal sealed class IgnoresAccessChecksToAttribute : Attribute
+    {
+        public IgnoresAccessChecksToAttribute(string assemblyName)
+        {
+        }
+    }
+}
