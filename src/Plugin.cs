@@ -52,6 +52,9 @@ namespace QuickCookbook
             DumpUi = Config.Bind("Debug", "DumpCraftUiOnce", false,
                 "Write the cooking UI hierarchy and a screenshot to BepInEx/QuickCookbook-dump the first time a station opens.");
 
+            // The ingredient order follows the localized names, so a language change resorts it.
+            I2.Loc.LocalizationManager.OnLocalizeEvent += Cookbook.InvalidateLocalization;
+
             // PatchAll scans the whole assembly for [HarmonyPatch] classes, which covers both the
             // station patches and the quick-cook patch.
             new Harmony("meltetec.sulfur.quickcookbook").PatchAll(typeof(Plugin).Assembly);
