@@ -95,7 +95,8 @@ namespace QuickCookbook.Tests
             h.Do("open cooking");
             Assert.Contains("panel: closed", h.Do("open general"));
 
-            Transform old = h.Do("open cooking") != null ? h.Panel() : null;
+            h.Do("open cooking");
+            Transform old = h.Panel();
             var stray = new GameObject("QuickCookbookPanel", typeof(RectTransform));
             h.Do("open cooking new");
             stray.transform.SetParent(h.Ui.RecipeMenusContainer, false);
