@@ -126,11 +126,10 @@ namespace PerfectRandom.Sulfur.Core.UI
 
     public enum UISounds { UI__SelectorClick_01 }
 
-    /// <summary>There is no sound device: a clip is only counted.</summary>
     public class SoundBankUI : StaticInstance<SoundBankUI>
     {
-        public int clipsPlayed;
-        public void PlayClip(UISounds clip) => clipsPlayed++;
+        /// <summary>There is no sound device: nothing plays.</summary>
+        public void PlayClip(UISounds clip) { }
     }
 }
 

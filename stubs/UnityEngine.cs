@@ -190,8 +190,6 @@ namespace UnityEngine
         public Vector3 localPosition;
 
         public Transform parent => parentTransform;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         /// <summary>Always keeps the local values, which is how the plug-in and the host call it.</summary>
         public void SetParent(Transform newParent, bool worldPositionStays)
@@ -339,8 +337,6 @@ namespace UnityEngine
         internal static readonly List<(MonoBehaviour host, IEnumerator routine)> Coroutines = new List<(MonoBehaviour, IEnumerator)>();
         private static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
 
-        public static int frameCount { get; private set; }
-
         internal static void Added(MonoBehaviour mb)
         {
             Behaviours.Add(mb);
@@ -358,7 +354,6 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Behaviours.ToArray())
                 if (mb && mb.enabled && mb.gameObject.activeInHierarchy) Call(mb, "LateUpdate");
             EndOfFrame();
-            frameCount++;
         }
 
         private static void EndOfFrame()
