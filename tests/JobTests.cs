@@ -142,7 +142,7 @@ namespace QuickCookbook.Tests
             h.Do("craftable on");
             h.Bag.AddItem(h.Items["Fish"], 1);
             h.Bag.AddItem(h.Items["Salt"], 1);
-            Assert.Empty(h.Entries().Where(e => e != "(nothing found)"));
+            Assert.Equal(new[] { "(nothing found)" }, h.Entries());
             EngineLoop.RunFrame();
             Assert.Equal(new[] { "Grilled Fish" }, h.Entries());
 
