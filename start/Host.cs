@@ -175,15 +175,14 @@ namespace QuickCookbook.Start
                     else if (!grid.RemoveItem(id, n)) return "not that many " + rest(3);
                     return null;
                 case "click":
-                    Transform button = Panel() == null ? null : Walk(Panel()).FirstOrDefault(t =>
-                        t.name.StartsWith("Btn_") && Label(t).Equals(rest(1), StringComparison.OrdinalIgnoreCase));
+                    Transform button = OnPanel(t => t.name.StartsWith("Btn_") && Label(t).Equals(rest(1), StringComparison.OrdinalIgnoreCase));
                     if (button == null) return "no button " + rest(1);
                     button.GetComponent<IPointerClickHandler>().OnPointerClick(new PointerEventData());
                     return null;
                 case "pick":
                 case "unpick":
                 case "hover":
-                    Transform cell = Panel() == null ? null : Walk(Panel()).FirstOrDefault(t => t.name.Equals("Ing_" + rest(1), StringComparison.OrdinalIgnoreCase));
+                    Transform cell = OnPanel(t => t.name.Equals("Ing_" + rest(1), StringComparison.OrdinalIgnoreCase));
                     if (cell == null && !(action == "hover" && w.Length == 1)) return "no ingredient cell " + rest(1);
                     if (action != "hover")
                     {
@@ -226,6 +225,13 @@ namespace QuickCookbook.Start
         /// <summary>The plug-in's panel on the station UI, if one is showing.</summary>
         public Transform Panel() =>
             Ui.RecipeMenusContainer.Cast<Transform>().FirstOrDefault(t => t.name == "QuickCookbookPanel" && t.gameObject.activeInHierarchy);
+
+        /// <summary>The first shown element of the panel that matches, or null.</summary>
+        private Transform OnPanel(Func<Transform, bool> match)
+        {
+            Transform panel = Panel();
+            return panel == null ? null : Walk(panel).FirstOrDefault(match);
+        }
 
         private static IEnumerable<Transform> Walk(Transform t) =>
             new[] { t }.Concat(t.Cast<Transform>().Where(c => c.gameObject.activeSelf).SelectMany(Walk));
