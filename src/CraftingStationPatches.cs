@@ -164,9 +164,13 @@ namespace QuickCookbook
             // An empty setting uses the localized "new", and "-" disables tagging.
             string tag = string.IsNullOrEmpty(Plugin.NewRecipeTag.Value) ? L.Get("tag.new") : Plugin.NewRecipeTag.Value;
             if (tag == "-" || li.productName == null) return;
-            if (st.recipesByProduct[li.Product.id].Any(r => r.IsLearned)) return;
             // The text is rebuilt from the display name each time, so repeated filtering never
-            // stacks a second tag.
+            // stacks a second tag, and a product learned since the last pass loses its tag.
+            if (st.recipesByProduct[li.Product.id].Any(r => r.IsLearned))
+            {
+                li.productName.text = li.Product.LocalizedDisplayName;
+                return;
+            }
             li.productName.text = li.Product.LocalizedDisplayName +
                 $" <size=70%><color=#FAA940>{tag}</color></size>";
         }

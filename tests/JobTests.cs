@@ -164,6 +164,7 @@ namespace QuickCookbook.Tests
             h.Do("cook Bread");
             h.Do("cook Broth");
             Assert.Equal(1, h.Bag.ItemCount(h.Items["Broth"]));
+            Assert.Contains("Broth", h.Entries());
             h.Do("open cooking");
             Assert.Equal(new[] { "Bread new", "Broth", "Fish Stew new", "Grilled Fish", "Onion Soup" }, h.Entries());
 
