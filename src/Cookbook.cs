@@ -11,7 +11,6 @@ using PerfectRandom.Sulfur.Core;
 using PerfectRandom.Sulfur.Core.Items;
 using PerfectRandom.Sulfur.Core.UI;
 using PerfectRandom.Sulfur.Gameplay;
-using UnityEngine;
 
 namespace QuickCookbook
 {

@@ -13,7 +13,6 @@ using HarmonyLib;
 using PerfectRandom.Sulfur.Core;
 using PerfectRandom.Sulfur.Core.Items;
 using PerfectRandom.Sulfur.Gameplay;
-using TMPro;
 using UnityEngine;
 
 namespace QuickCookbook

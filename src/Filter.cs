@@ -3,14 +3,6 @@
  * Level grades of cookability, and the plugin id, name and version constants used by the BepInEx
  * attribute.
  */
-using System;
-using HarmonyLib;
-using PerfectRandom.Sulfur.Core;
-using PerfectRandom.Sulfur.Core.Items;
-using PerfectRandom.Sulfur.Gameplay;
-using TMPro;
-using UnityEngine;
-
 namespace QuickCookbook
 {
     /// <summary>Where to look for the ingredients the filter applies to.</summary>

@@ -4,13 +4,7 @@
  * the entries are assigned before PatchAll, so the patch bodies that read them do not find them
  * unset once the patches are in place.
  */
-using System;
-using System.Collections.Generic;
-using System.Linq;
 using HarmonyLib;
-using PerfectRandom.Sulfur.Core;
-using PerfectRandom.Sulfur.Gameplay;
-using UnityEngine;
 
 namespace QuickCookbook
 {

@@ -2,8 +2,6 @@
  * Declares IgnoresAccessChecksToAttribute, which lets this assembly use another assembly's
  * non-public members when applied at assembly level.
  */
-using System;
-
 namespace System.Runtime.CompilerServices
 {
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
