@@ -190,7 +190,7 @@ namespace QuickCookbook
             // Everything is measured in the container's local space. The recipe sidebar
             // divider gives the edges; fixed values are the fallback when it cannot be read
             Vector2 min, max;
-            float left = -274f, right = 466f, bottom = 78f;
+            float left = -274f, right = 466f, top = 78f;
 
             // Transform.Find with a plain name searches only direct children, so the divider must
             // be a direct child of the container.
@@ -199,13 +199,13 @@ namespace QuickCookbook
             {
                 left = min.x;
                 right = max.x;
-                // Because the pivot is top-left, bottom becomes the panel's top edge, Pad below
-                // the divider. For example, a divider min.y of 100 gives 86.
-                bottom = min.y - Pad;
+                // The panel's top edge sits Pad below the divider. For example, a divider min.y of
+                // 100 gives 86.
+                top = min.y - Pad;
             }
 
             // The middle column is the service station grid
-            float mid0 = -110f, mid1 = 110f;
+            float midLeft = -110f, midRight = 110f;
             // The service grid replaces the fallback only if it is active, between 60 and 420
             // wide, and within 50 of the sidebar edges. This rejects a grid that is hidden or
             // measured out of place.
@@ -215,41 +215,41 @@ namespace QuickCookbook
                 max.x - min.x > 60f && max.x - min.x < 420f &&
                 min.x > left - 50f && max.x < right + 50f)
             {
-                mid0 = min.x;
-                mid1 = max.x;
+                midLeft = min.x;
+                midRight = max.x;
             }
 
             // Fallback when no canvas is found: the panel's lower limit is 420 below its top edge.
-            float top = bottom - 420f;
+            float bottom = top - 420f;
             Canvas canvas = GetComponentInParent<Canvas>();
-            // The root canvas spans the screen, so top becomes 2*Pad above the screen's lower edge
-            // in container space.
+            // The root canvas spans the screen, so bottom becomes 2*Pad above the screen's lower
+            // edge in container space.
             if (canvas != null && Bounds((RectTransform) canvas.rootCanvas.transform, parent, out min, out max))
-                top = min.y + 2 * Pad;
+                bottom = min.y + 2 * Pad;
 
             // Beside the middle column on whichever side is wider; the width never
             // drops below 240
-            float rightRoom = right - (mid1 + 2 * Pad), leftRoom = mid0 - 2 * Pad - left;
+            float rightRoom = right - (midRight + 2 * Pad), leftRoom = midLeft - 2 * Pad - left;
             // With the fallbacks, rightRoom = 466 - (110 + 28) = 328 and leftRoom = -110 - 28 +
             // 274 = 136. The panel goes right at x = 138 with width 328. A tie also goes right.
             bool onRight = rightRoom >= leftRoom;
             // On the left the panel starts at the sidebar edge and ends 2*Pad before the middle
             // column. The 240 minimum can push it past either limit.
-            float x = onRight ? mid1 + 2 * Pad : left, width = Mathf.Max(onRight ? rightRoom : leftRoom, 240f);
-            // For example, bottom 86 and top -472 give 558, which is clamped to 470. With the
-            // fallback top the height is exactly 420.
-            float height = Mathf.Clamp(bottom - top, 240f, 470f);
+            float x = onRight ? midRight + 2 * Pad : left, width = Mathf.Max(onRight ? rightRoom : leftRoom, 240f);
+            // For example, top 86 and bottom -472 give 558, which is clamped to 470. With the
+            // fallback bottom the height is exactly 420.
+            float height = Mathf.Clamp(top - bottom, 240f, 470f);
 
             // Bounds returns points relative to the container's pivot. With centred anchors,
             // anchoredPosition lines up with those points when that pivot is centred.
             rt.anchorMax = rt.anchorMin = new Vector2(0.5f, 0.5f);
-            // Top-left pivot: x is the left edge and bottom is the top edge, and the panel grows
-            // right and down.
+            // Top-left pivot: x and top are the panel's left and top edges, and it grows right and
+            // down.
             rt.pivot = new Vector2(0f, 1f);
             rt.sizeDelta = new Vector2(width, height);
             // The configured offsets are added after the layout math, so they move the panel
             // without changing its size or column count.
-            rt.anchoredPosition = new Vector2(x + Plugin.PanelOffsetX.Value, bottom + Plugin.PanelOffsetY.Value);
+            rt.anchoredPosition = new Vector2(x + Plugin.PanelOffsetX.Value, top + Plugin.PanelOffsetY.Value);
 
             // More columns as the panel widens
             float inner = width - 2 * Pad - 12f;   // padding, plus the scrollbar
