@@ -37,7 +37,7 @@ namespace QuickCookbook
             // Realtime waiting still elapses when the game's time scale is zero, as it may be in
             // menus.
             yield return new WaitForSecondsRealtime(0.75f);
-            string dir = System.IO.Path.Combine(BepInEx.Paths.BepInExRootPath, "QuickCookbook-dump");
+            string dir = Path.Combine(BepInEx.Paths.BepInExRootPath, "QuickCookbook-dump");
             Directory.CreateDirectory(dir);
             var sb = new StringBuilder();
             Transform root = st.inventoryUI.TransformCraftInventory;
@@ -86,8 +86,7 @@ namespace QuickCookbook
                 // Width and height are rounded to whole units.
                 sb.Append($" rect=({r.width:0}x{r.height:0}) aMin={rt.anchorMin} aMax={rt.anchorMax} piv={rt.pivot} pos={rt.anchoredPosition}");
             }
-            Component[] comps = t.GetComponents<Component>();
-            foreach (Component c in comps)
+            foreach (Component c in t.GetComponents<Component>())
             {
                 // Null entries, which GetComponents returns for missing scripts, are skipped, and
                 // so is the Transform itself.
