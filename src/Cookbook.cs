@@ -114,10 +114,10 @@ namespace QuickCookbook
         {
             invSnapshot.Clear();
             var ui = StaticInstance<UIManager>.Instance;
-            ItemGrid bar = ui != null ? ui.PlayerBackpackGrid : null;
+            ItemGrid bag = ui != null ? ui.PlayerBackpackGrid : null;
             // Without a backpack grid the snapshot stays empty, so every inventory count reads
             // zero.
-            if (bar == null) return;
+            if (bag == null) return;
 
             // The service station grid counts as reachable inventory too; ignoring it
             // would make every ingredient stashed there wrongly register as missing.
@@ -125,7 +125,7 @@ namespace QuickCookbook
 
             foreach (var id in AllIngredients())
             {
-                int n = bar.ItemCount(id);
+                int n = bag.ItemCount(id);
                 if (station != null) n += station.ItemCount(id);
                 if (n > 0) invSnapshot[id] = n;
             }

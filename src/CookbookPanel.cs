@@ -466,8 +466,8 @@ namespace QuickCookbook
 
                 // The font comes from the game's filter label, else any TMP text under the
                 // inventory (including inactive ones), else the TMP default.
-                TextMeshProUGUI src = ci.FilterCraftableLabel != null ? ci.FilterCraftableLabel : ci.GetComponentInChildren<TextMeshProUGUI>(true);
-                panel.font = src != null ? src.font : TMP_Settings.defaultFontAsset;
+                TextMeshProUGUI fontSource = ci.FilterCraftableLabel != null ? ci.FilterCraftableLabel : ci.GetComponentInChildren<TextMeshProUGUI>(true);
+                panel.font = fontSource != null ? fontSource.font : TMP_Settings.defaultFontAsset;
 
                 go.AddComponent<Image>().color = Veil;
                 Frame(rt, Line, 1f);
@@ -490,17 +490,17 @@ namespace QuickCookbook
                 panel.Divider(rt);
 
                 panel.Caption(rt, L.Get("lbl.source"));
-                RectTransform src2 = panel.Row(rt, 30f, 6f);
+                RectTransform sourceRow = panel.Row(rt, 30f, 6f);
                 // The lambdas capture the panel, so each button acts on the panel that built it.
-                panel.srcBag = panel.Button(src2, L.Get("src.bag"), () => { panel.OnSource(Source.Inventory); });
-                panel.srcPicked = panel.Button(src2, L.Get("src.picked"), () => { panel.OnSource(Source.Picked); });
+                panel.srcBag = panel.Button(sourceRow, L.Get("src.bag"), () => { panel.OnSource(Source.Inventory); });
+                panel.srcPicked = panel.Button(sourceRow, L.Get("src.picked"), () => { panel.OnSource(Source.Picked); });
 
                 panel.Caption(rt, L.Get("lbl.show"));
-                RectTransform lvl = panel.Row(rt, 30f, 6f);
-                panel.lvlAll = panel.Button(lvl, L.Get("lvl.all"), () => { panel.OnLevel(null); });
-                panel.lvlReady = panel.Button(lvl, L.Get("lvl.ready"), () => { panel.OnLevel(Level.Ready); });
-                panel.lvlAlmost = panel.Button(lvl, L.Get("lvl.almost"), () => { panel.OnLevel(Level.Almost); });
-                panel.lvlUses = panel.Button(lvl, L.Get("lvl.uses"), () => { panel.OnLevel(Level.Uses); });
+                RectTransform levelRow = panel.Row(rt, 30f, 6f);
+                panel.lvlAll = panel.Button(levelRow, L.Get("lvl.all"), () => { panel.OnLevel(null); });
+                panel.lvlReady = panel.Button(levelRow, L.Get("lvl.ready"), () => { panel.OnLevel(Level.Ready); });
+                panel.lvlAlmost = panel.Button(levelRow, L.Get("lvl.almost"), () => { panel.OnLevel(Level.Almost); });
+                panel.lvlUses = panel.Button(levelRow, L.Get("lvl.uses"), () => { panel.OnLevel(Level.Uses); });
 
                 // Built between the level row and the bottom row. Its flexible height absorbs the
                 // leftover height.
