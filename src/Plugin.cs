@@ -51,7 +51,7 @@ namespace QuickCookbook
 
             // PatchAll scans the whole assembly for [HarmonyPatch] classes, which covers both the
             // station patches and the quick-cook patch.
-            new Harmony("meltetec.sulfur.quickcookbook").PatchAll(typeof(Plugin).Assembly);
+            new Harmony(PluginInfo.Guid).PatchAll(typeof(Plugin).Assembly);
             Log.LogInfo($"{PluginInfo.Name} {PluginInfo.Version} loaded");
         }
     }
