@@ -30,7 +30,7 @@ namespace QuickCookbook.Tests
         }
 
         [Fact]
-        public void J1_LoadWritesTheConfigAndReadsEditedValuesBack()
+        public void LoadWritesTheConfigAndReadsEditedValuesBack()
         {
             string dir = Directory.CreateTempSubdirectory().FullName;
             string first = RunStart(dir, "open cooking\n");
@@ -47,7 +47,7 @@ namespace QuickCookbook.Tests
         }
 
         [Fact]
-        public void J2_CookingStationListsEveryUsableRecipeOncePerProduct()
+        public void CookingStationListsEveryUsableRecipeOncePerProduct()
         {
             Host h = Game.New();
             h.Do("open cooking");
@@ -63,7 +63,7 @@ namespace QuickCookbook.Tests
         }
 
         [Fact]
-        public void J3_FilterRanksByLevelThenName()
+        public void FilterRanksByLevelThenName()
         {
             Host h = Game.New();
             h.Do("add bag 1 Fish");
@@ -85,7 +85,7 @@ namespace QuickCookbook.Tests
         }
 
         [Fact]
-        public void J4_PanelOpensBesideTheServiceGridAndClosesOnLeave()
+        public void PanelOpensBesideTheServiceGridAndClosesOnLeave()
         {
             Host h = Game.New();
             h.Do("open cooking");
@@ -106,7 +106,7 @@ namespace QuickCookbook.Tests
         }
 
         [Fact]
-        public void J5_PanelControlsSetSourceLevelAndPicks()
+        public void PanelControlsSetSourceLevelAndPicks()
         {
             Host h = Game.New();
             h.Do("add bag 2 Onion");
@@ -135,7 +135,7 @@ namespace QuickCookbook.Tests
         }
 
         [Fact]
-        public void J6_BackpackChangeRecountsOnTheNextFrameAndPanelReplaces()
+        public void BackpackChangeRecountsOnTheNextFrameAndPanelReplaces()
         {
             Host h = Game.New();
             h.Do("open cooking");
@@ -155,7 +155,7 @@ namespace QuickCookbook.Tests
         }
 
         [Fact]
-        public void J7_QuickCookTeachesOnlyWithIngredientsAndTheOption()
+        public void QuickCookTeachesOnlyWithIngredientsAndTheOption()
         {
             Host h = Game.New();
             h.Do("open cooking");
@@ -177,7 +177,7 @@ namespace QuickCookbook.Tests
         }
 
         [Fact]
-        public void J8_FrenchStringsAndIngredientOrderFollowTheLanguage()
+        public void FrenchStringsAndIngredientOrderFollowTheLanguage()
         {
             Host h = Game.New();
             h.Do("open cooking");
@@ -191,7 +191,7 @@ namespace QuickCookbook.Tests
         }
 
         [Fact]
-        public void J9_FirstCookingOpeningDumpsTheUiOnce()
+        public void FirstCookingOpeningDumpsTheUiOnce()
         {
             Host h = Game.New();
             Plugin.DumpUi.Value = true;
